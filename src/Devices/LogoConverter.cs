@@ -26,12 +26,12 @@ namespace ControlSoftware.WPF.Devices
             logo.Checksum = result.Checksum;
         }
 
-        private Task<LogoConvertAsyncResult> ReadBitmap(Byte[] bitmapBytes, String path, String name, CancellationToken ct)
+        private Task<StillConvertAsyncResult> ReadBitmap(Byte[] bitmapBytes, String path, String name, CancellationToken ct)
         {
             return Task.Factory.StartNew(
                 async () =>
                 {
-                    LogoConvertAsyncResult result = new LogoConvertAsyncResult();
+                    StillConvertAsyncResult result = new StillConvertAsyncResult();
                     using (MemoryStream ms = new MemoryStream(bitmapBytes))
                     {
                         try

@@ -10,6 +10,11 @@ namespace ControlSoftware.WPF.Imaging.Encoders
     [StructLayout(LayoutKind.Sequential, Pack = 1)]
     public class C2LHeader
     {
+        /// <summary>
+        /// The marshalled size of the header in bytes.
+        /// </summary>
+        public static readonly int Size = Marshal.SizeOf(typeof(C2LHeader));
+
         public C2LManufacturer Manufacturer;
 
         [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 24)]

@@ -1,0 +1,8 @@
+namespace ControlSoftware.Core.FrontPanel
+{
+    public enum KeyState
+    {
+        Pressed,
+        Released
+    }
+}

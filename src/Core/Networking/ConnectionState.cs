@@ -1,0 +1,9 @@
+namespace ControlSoftware.Core.Networking
+{
+    public enum ConnectionState
+    {
+        Closed,
+        Opening,
+        Open
+    }
+}

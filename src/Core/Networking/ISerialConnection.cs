@@ -1,0 +1,11 @@
+namespace ControlSoftware.Core.Networking
+{
+    public interface ISerialConnection
+    {
+        string PortName { get; set; }
+
+        int BaudRate { get; set; }
+
+        string[] GetPortNames();
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace ControlSoftware.Core.Services
+{
+    public interface IApplicationService
+    {
+        Version GetApplicationVersion();
+
+        bool IsDebug { get; }
+    }
+}
