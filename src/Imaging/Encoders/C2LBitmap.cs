@@ -457,7 +457,7 @@ namespace ControlSoftware.WPF.Imaging.Encoders
             }
             
             int totalPixelCount = _header.Width * _header.Height;
-            if (_header.Width < 0 || _header.Height < 0 || _header.Width >= MaxImageDimension || _header.Height >= MaxImageDimension || totalPixelCount > MaxLogoPixelCount)
+            if (_header.Width < 0 || _header.Height < 0 || _header.Width > MaxImageDimension || _header.Height > MaxImageDimension || totalPixelCount > MaxLogoPixelCount)
             {
                 throw new FormatException(String.Format("Invalid image dimensions: ({0}x{1}) ({2})", _header.Width, _header.Height, totalPixelCount));
             }
