@@ -100,9 +100,9 @@ namespace ControlSoftware.WPF.Services
                     {
 
                         int bytes = client.ReceiveFrom(messageReceived, ref receiveEndPoint);
-                        // The whole buffer is converted, not just the bytes received, so bytes
-                        // beyond a short reply are left over from earlier packets.
-                        string s = ConvertBytesToHex(messageReceived, messageReceived.Length);
+                        // Only the bytes received are converted, so a short reply is not
+                        // completed by bytes left over from an earlier packet.
+                        string s = ConvertBytesToHex(messageReceived, bytes);
 
                         //00 00 00 F9
                         if (s.StartsWith("000000F9"))
