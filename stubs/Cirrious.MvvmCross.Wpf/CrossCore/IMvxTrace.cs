@@ -4,9 +4,7 @@ namespace Cirrious.CrossCore.Platform
 {
     public enum MvxTraceLevel
     {
-        Diagnostic,
-        Warning,
-        Error
+        Diagnostic
     }
 
     public interface IMvxTrace

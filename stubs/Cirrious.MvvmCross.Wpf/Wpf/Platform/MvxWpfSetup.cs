@@ -13,7 +13,7 @@ namespace Cirrious.MvvmCross.Wpf.Platform
         private readonly IMvxWpfViewPresenter _presenter;
 
         /// <summary>
-        /// Views are made on the thread that runs Initialize, which is the dispatcher's.
+        /// The dispatcher is not kept: Initialize and the app start run on its thread.
         /// </summary>
         protected MvxWpfSetup(Dispatcher dispatcher, IMvxWpfViewPresenter presenter)
         {
@@ -21,13 +21,12 @@ namespace Cirrious.MvvmCross.Wpf.Platform
         }
 
         /// <summary>
-        /// Registers the trace, the presenter and the platform services, then creates and
-        /// initializes the app, which registers its start.
+        /// Registers the presenter and the platform services, then creates and initializes the
+        /// app, which registers its start.
         /// </summary>
         public void Initialize()
         {
             var trace = CreateDebugTrace();
-            Mvx.RegisterSingleton<IMvxTrace>(trace);
             Mvx.RegisterSingleton<IMvxWpfViewPresenter>(_presenter);
             InitializeFirstChance();
 

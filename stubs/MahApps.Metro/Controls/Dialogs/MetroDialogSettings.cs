@@ -23,13 +23,6 @@ namespace MahApps.Metro.Controls.Dialogs
 
     public class MetroDialogSettings
     {
-        public MetroDialogSettings()
-        {
-            AffirmativeButtonText = "OK";
-            NegativeButtonText = "Cancel";
-            DefaultText = "";
-        }
-
         public string AffirmativeButtonText { get; set; }
 
         public string NegativeButtonText { get; set; }
