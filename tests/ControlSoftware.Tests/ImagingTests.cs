@@ -87,6 +87,9 @@ namespace ControlSoftware.Tests
                 }
             }
 
+            var wide = new C2LBitmap(new Bitmap(1024, 2), "wide").Save();
+            Assert.Equal(1024, C2LBitmap.LoadFromStream(new MemoryStream(wide)).Image.Width);
+
             Assert.Equal(0x29B1, ByteArrayExtensions.CRC16(Encoding.ASCII.GetBytes("123456789")));
         }
 
@@ -115,14 +118,6 @@ namespace ControlSoftware.Tests
         public void C2LBitmapRefusesOddHeightTooManyPixelsAndTooLongASide(int width, int height)
         {
             Assert.Throws<InvalidOperationException>(() => new C2LBitmap(new Bitmap(width, height), "logo"));
-        }
-
-        [Fact]
-        public void C2LBitmapReadsBackASideOf1024()
-        {
-            var bytes = new C2LBitmap(new Bitmap(1024, 2), "wide").Save();
-
-            Assert.Equal(1024, C2LBitmap.LoadFromStream(new MemoryStream(bytes)).Image.Width);
         }
 
         [Fact]
