@@ -11,16 +11,23 @@ namespace Cirrious.MvvmCross.Wpf.Views
     {
         void Show(MvxViewModel viewModel);
 
+        FrameworkElement CreateView(MvxViewModel viewModel);
+
         void ChangePresentation(MvxPresentationHint hint);
     }
 
     public abstract class MvxWpfViewPresenter : IMvxWpfViewPresenter
     {
-        /// <summary>
-        /// Shows a view model XViewModel in a new XView, found among the views of the assembly
-        /// that holds the presenter.
-        /// </summary>
         public virtual void Show(MvxViewModel viewModel)
+        {
+            Present(CreateView(viewModel));
+        }
+
+        /// <summary>
+        /// Creates for a view model XViewModel a new XView, found among the views of the assembly
+        /// that holds the presenter, with the view model as its ViewModel.
+        /// </summary>
+        public FrameworkElement CreateView(MvxViewModel viewModel)
         {
             var viewModelName = viewModel.GetType().Name;
             var viewName = viewModelName.Substring(0, viewModelName.Length - "Model".Length);
@@ -32,7 +39,7 @@ namespace Cirrious.MvvmCross.Wpf.Views
 
             var view = (IMvxWpfView)Activator.CreateInstance(viewType);
             view.ViewModel = viewModel;
-            Present((FrameworkElement)view);
+            return (FrameworkElement)view;
         }
 
         public abstract void Present(FrameworkElement frameworkElement);
