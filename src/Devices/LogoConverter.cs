@@ -55,6 +55,7 @@ namespace ControlSoftware.WPF.Devices
                                     bitmap = System.Drawing.Image.FromStream(ms) as Bitmap;
                                 }
                                 C2LBitmap c2lBitmap = new C2LBitmap(bitmap, name);
+                                bitmap.Dispose();
                                 result.Optimised = c2lBitmap.Image;
                                 result.ImageData = c2lBitmap.Save();
                             }

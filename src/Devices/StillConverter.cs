@@ -65,6 +65,7 @@ namespace ControlSoftware.WPF.Devices
                                 const Int32 trimMax = 3000;
                                 FileSizeOptimiser optimiser = new FileSizeOptimiser(pcxImageEncoder, bitmap, fileSizeLimit, trimMax);
                                 result.Optimised = await optimiser.OptimiseAsync(StillConverter.MaxImageWidth, StillConverter.MaxImageHeight, ct);
+                                bitmap.Dispose();
                                 result.ImageData = pcxImageEncoder.Save();
                             }
 

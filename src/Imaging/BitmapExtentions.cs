@@ -1,5 +1,6 @@
 using System.Drawing;
 using System.Drawing.Imaging;
+using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Media.Imaging;
@@ -10,17 +11,28 @@ namespace ControlSoftware.WPF.Imaging
     {
         /// <summary>
         /// Converts a GDI+ Bitmap into a WPF BitmapSource for display. The HBITMAP from GetHbitmap
-        /// is not released here, so each call leaves a GDI handle open.
+        /// is deleted once the BitmapSource holds a copy of it.
         /// </summary>
         public static BitmapSource ToBitmapSource(this Bitmap bitmap)
         {
-            var bitmapSource = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
-                    bitmap.GetHbitmap(),
-                    System.IntPtr.Zero,
-                    Int32Rect.Empty,
-                    BitmapSizeOptions.FromEmptyOptions());
+            var hBitmap = bitmap.GetHbitmap();
+            try
+            {
+                var bitmapSource = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
+                        hBitmap,
+                        System.IntPtr.Zero,
+                        Int32Rect.Empty,
+                        BitmapSizeOptions.FromEmptyOptions());
 
-            return bitmapSource;
+                return bitmapSource;
+            }
+            finally
+            {
+                DeleteObject(hBitmap);
+            }
         }
+
+        [DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(System.IntPtr hObject);
     }
 }

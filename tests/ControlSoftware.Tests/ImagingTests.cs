@@ -34,7 +34,8 @@ namespace ControlSoftware.Tests
 
         /// <summary>
         /// Row 0 holds 253 colours once each, so indices of 0xC0 and more stand alone, then a run;
-        /// row 1 is one run of 300; row 2 puts single transparent pixels between colours.
+        /// row 1 is one run of 300; row 2 puts single transparent pixels between colours. Then a
+        /// file 3 pixels wide whose lines are padded to 4 bytes, as the format allows.
         /// </summary>
         [Fact]
         public void PcxSavedByPcxBitmapReadsBackWithItsSizeAndColours()
@@ -57,6 +58,18 @@ namespace ControlSoftware.Tests
                     Assert.Equal(expected.ToArgb(), loaded.GetPixel(x, y).ToArgb());
                 }
             }
+
+            var padded = new byte[128 + 8 + 769];
+            new byte[] { 10, 5, 1, 8, 0, 0, 0, 0, 2, 0, 1 }.CopyTo(padded, 0);
+            padded[65] = 1;
+            padded[66] = 4;
+            new byte[] { 1, 2, 3, 0, 4, 5, 6, 0, 12 }.CopyTo(padded, 128);
+            for (int i = 0; i < 256; i++)
+            {
+                padded[137 + i * 3] = (byte)i;
+            }
+            var image = PCXBitmap.LoadFromStream(new MemoryStream(padded)).Image;
+            Assert.Equal(new[] { 1, 2, 3, 4, 5, 6 }, Enumerable.Range(0, 6).Select(i => (int)image.GetPixel(i % 3, i / 3).R));
         }
 
         [Fact]
@@ -71,6 +84,7 @@ namespace ControlSoftware.Tests
             Assert.Equal("logo", loaded.Header.Name);
             Assert.Equal(picture.Size, loaded.Image.Size);
             Assert.Equal(bytes.Length, loaded.CalculatedSizeInBytes);
+            Assert.Equal(bytes, loaded.Save());
             for (int y = 0; y < picture.Height; y++)
             {
                 for (int x = 0; x < picture.Width; x++)

@@ -428,7 +428,7 @@ namespace ControlSoftware.WPF.Imaging.Encoders
             input.Seek(0, SeekOrigin.Begin);
 
             byte[] data = new byte[input.Length];
-            input.Read(data, 0, data.Length);
+            input.CopyTo(new MemoryStream(data));
 
             AssignLookupTableValues();
 
@@ -503,12 +503,26 @@ namespace ControlSoftware.WPF.Imaging.Encoders
                     oddPixels.MoveNext();
                     Color c1 = LookupColor(oddPixels.Current);
                     _image.SetPixel(xi, yi, c1);
+                    CachePixel(yi, xi, oddPixels.Current);
 
                     evenPixels.MoveNext();
                     Color c2 = LookupColor(evenPixels.Current);
                     _image.SetPixel(xi, yi + 1, c2);
+                    CachePixel(yi + 1, xi, evenPixels.Current);
                 }
             }
+        }
+
+        /// <summary>
+        /// Keeps a loaded pixel's YUVA and palette index, as Optimise does, so that Save writes it
+        /// again.
+        /// </summary>
+        private void CachePixel(int yi, int xi, int yuv_index)
+        {
+            int y, u, v, a;
+            DecodeYUVA(_yuvPaletteEncoded[yuv_index], out y, out u, out v, out a);
+            StoreYUV(yi, xi, y, u, v, a);
+            _yuvPaletteLookup[y, u, v, a] = yuv_index;
         }
 
         private static int ReadPacketCount(Byte[] data, int offset)
@@ -546,7 +560,7 @@ namespace ControlSoftware.WPF.Imaging.Encoders
             Clamp(ref g, 0, 255);
             Clamp(ref b, 0, 255);
 
-            return Color.FromArgb(a * 36, r, g, b);
+            return Color.FromArgb((int)Math.Floor(a / 7.0 * 255 + 0.5), r, g, b);
         }
 
         private void Clamp(ref int v, int min, int max)

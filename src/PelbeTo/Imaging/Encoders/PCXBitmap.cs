@@ -106,7 +106,7 @@ namespace PelbeTo.Imaging.Encoders
             // Length.
             input.Seek(0, SeekOrigin.Begin);
             var data = new byte[input.Length];
-            input.Read(data, 0, data.Length);
+            input.CopyTo(new MemoryStream(data));
 
             // Order matters. Validation needs the header, decoding needs its window and
             // BytesPerLine, and the palette goes onto the bitmap that ReadImageData creates.
@@ -199,18 +199,19 @@ namespace PelbeTo.Imaging.Encoders
                     var e = decoder.GetEnumerator();
 
                     // Rows are copied one by one because Stride is padded to a multiple of 4 and
-                    // can exceed Width. Each row takes exactly Width decoded bytes.
+                    // can exceed Width. Each row takes BytesPerLine decoded bytes, of which the
+                    // first Width are pixels and the rest the line's padding.
                     for (int row = 0; row < _image.Height; row++)
                     {
 
                         pLine = p;
 
-                        for (int col = 0; col < _image.Width; col++, pLine++)
+                        for (int col = 0; col < _header.BytesPerLine; col++, pLine++)
                         {
                             // Truncated data surfaces here as a FormatException thrown by the
                             // decoder.
                             e.MoveNext();
-                            *pLine = e.Current;
+                            if (col < _image.Width) *pLine = e.Current;
                         }
 
                         p += b.Stride;
@@ -294,6 +295,10 @@ namespace PelbeTo.Imaging.Encoders
             // and that we should have a palette
             bool isValid = (_header.Version == PCXVersion.Version3_0 
                 && data[paletteIndicatorOffset] == 12);
+            if (!isValid)
+            {
+                throw new FormatException("The PCX file does not contain a palette.");
+            }
 
             // Bitmap.Palette returns a copy, so the edited copy is assigned back after the loop.
             var p = _image.Palette;

@@ -69,6 +69,8 @@ namespace PelbeTo.Imaging.Optimisers
                     middle = (left + right + 1) / 2;
 
                     // Every try resamples from the source bitmap, not from the previous result.
+                    // The previous try is disposed; the encoder keeps its own quantised copy.
+                    optimised.Dispose();
                     optimised = ResizeImage(_bitmap, middle);
 
                     _encoder.Load(optimised);
@@ -94,6 +96,7 @@ namespace PelbeTo.Imaging.Optimisers
                 {
                     ct.ThrowIfCancellationRequested();
 
+                    optimised.Dispose();
                     optimised = ResizeImage(_bitmap, --middle);
                     _encoder.Load(optimised);
                     size = _encoder.Calculate();

@@ -47,7 +47,7 @@ namespace PelbeTo.Imaging.Quantisers
         {
             int leafLevel = 6;
 
-            while (leafLevel >= 0)
+            while (leafLevel >= 0 && Leaves > colourCount)
             {
                 if (_levels[leafLevel].Count > 0)
                 {
