@@ -68,11 +68,15 @@ namespace ControlSoftware.WPF.Networking
                 // The stream is taken only after the connect succeeds; the read and write methods
                 // rely on it being set.
                 _stream = _socket.GetStream();
+                // As on the serial link, a silent device makes ReadByte fail after 3000 ms
+                // rather than block for ever.
+                _stream.ReadTimeout = 3000;
                 State = ConnectionState.Open;
             }
             else
             {
-                if(_socket.Connected) _socket.Close();
+                // Closing also ends the pending attempt, so the unconnected client is not leaked.
+                _socket.Close();
                 State = ConnectionState.Closed;
                 throw new TimeoutException("Timed out trying to connect");
             }
@@ -144,7 +148,7 @@ namespace ControlSoftware.WPF.Networking
                         // cannot be interrupted by the token.
                         ct.ThrowIfCancellationRequested();
 
-                        // This is a blocking call
+                        // This is a blocking call, ended by the stream's ReadTimeout
                         character = _stream.ReadByte();
                         
                         if (character == -1) throw new InvalidOperationException("End of stream.");
@@ -166,6 +170,8 @@ namespace ControlSoftware.WPF.Networking
         public async override Task ClearBuffers()
         {
             await _stream.FlushAsync();
+            // Flush sends nothing back, so bytes already waiting are read and dropped here.
+            while (_stream.DataAvailable) _stream.ReadByte();
         }
     }
 }

@@ -66,7 +66,16 @@ namespace ControlSoftware.WPF.Networking
                 // when the device is silent.
                 _serialPort.ReadTimeout = 3000;
                 _serialPort.WriteTimeout = 3000;
-                _serialPort.Open();
+                try
+                {
+                    _serialPort.Open();
+                }
+                catch
+                {
+                    // A busy or missing port throws; the connection is closed again, not left opening.
+                    State = ConnectionState.Closed;
+                    throw;
+                }
 
                 if (_serialPort.IsOpen)
                 {

@@ -113,8 +113,12 @@ namespace ControlSoftware.WPF.Services
                             deviceInfo.Host = ip;
 
                             // Devices replying from several interfaces, or twice, are added more
-                            // than once; additions happen off the UI thread.
-                            _detectedDevices.Add(deviceInfo);
+                            // than once. The listeners of several interfaces add at once, so each
+                            // add holds the collection's lock.
+                            lock (_detectedDevices)
+                            {
+                                _detectedDevices.Add(deviceInfo);
+                            }
                         }
                     }
                 }

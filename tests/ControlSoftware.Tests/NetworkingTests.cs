@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.NetworkInformation;
@@ -100,7 +101,7 @@ namespace ControlSoftware.Tests
         }
 
         [Fact]
-        public async Task EthernetConnectionFailsOnARefusedPortAndAClosedLink()
+        public async Task ConnectionsFailOnARefusedPortAClosedOrSilentLinkAndAMissingSerialPort()
         {
             var listener = StartDevice();
             var refused = new EthernetConnection("127.0.0.1", PortOf(listener));
@@ -120,6 +121,18 @@ namespace ControlSoftware.Tests
             Assert.Equal("End of stream.", read.Message);
             var readLine = await Assert.ThrowsAsync<InvalidOperationException>(() => connection.ReadLineAsync(None));
             Assert.Equal("End of stream.", readLine.Message);
+
+            listener = StartDevice();
+            var silent = new EthernetConnection("127.0.0.1", PortOf(listener));
+            await silent.ConnectAsync();
+            var waiting = silent.ReadLineAsync(None);
+            Assert.Same(waiting, await Task.WhenAny(waiting, Task.Delay(10000)));
+            await Assert.ThrowsAsync<IOException>(() => waiting);
+            listener.Stop();
+
+            var serial = new SerialConnection("/dev/no-such-port");
+            await Assert.ThrowsAnyAsync<Exception>(() => serial.ConnectAsync());
+            Assert.Equal(ConnectionState.Closed, serial.State);
         }
     }
 }
