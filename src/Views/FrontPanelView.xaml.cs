@@ -59,6 +59,7 @@ namespace ControlSoftware.WPF.Views
             // Unhooks everything Loaded hooked, because InputService.Instance and the main window
             // outlive this view and would otherwise keep it alive and keep sending it keys.
             InputService.Instance.InputOccurred -= Instance_InputOccurred;
+            ViewModel.ClearButtonPresses -= ViewModel_ClearButtonPresses;
 
             // A new delegate over the same method matches the one added in Loaded, so
             // RemoveHandler finds it.
@@ -76,8 +77,6 @@ namespace ControlSoftware.WPF.Views
             Application.Current.MainWindow.AddHandler(UIElement.KeyUpEvent, new KeyEventHandler(Window_PreviewKeyUp));
             Application.Current.MainWindow.AddHandler(UIElement.KeyDownEvent, new KeyEventHandler(Window_PreviewKeyDown));
 
-            // This subscription is never removed in Unloaded, so each Loaded adds another handler.
-            // The clear is harmless when repeated.
             ViewModel.ClearButtonPresses += ViewModel_ClearButtonPresses;
         }
 
