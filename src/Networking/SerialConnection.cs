@@ -72,7 +72,8 @@ namespace ControlSoftware.WPF.Networking
                 }
                 catch
                 {
-                    // A busy or missing port throws; the connection is closed again, not left opening.
+                    // A busy or missing port throws; the connection is closed again, not left
+                    // opening.
                     State = ConnectionState.Closed;
                     throw;
                 }
