@@ -8,6 +8,7 @@ using ControlSoftware.Core.Extensions;
 using ControlSoftware.WPF.Imaging;
 using ControlSoftware.WPF.Imaging.Encoders;
 using System.Threading.Tasks;
+using PelbeTo.Imaging.Encoders;
 
 namespace ControlSoftware.WPF.Devices
 {
@@ -47,7 +48,7 @@ namespace ControlSoftware.WPF.Devices
                                 Bitmap bitmap;
                                 if (Path.GetExtension(path).ToUpper() == ".PCX")
                                 {
-                                    PelbeTo.Imaging.Encoders.PCXBitmap pcxBitmap = PelbeTo.Imaging.Encoders.PCXBitmap.LoadFromStream(ms);
+                                    PCXBitmap pcxBitmap = PCXBitmap.LoadFromStream(ms);
                                     bitmap = pcxBitmap.Image;
                                 }
                                 else

@@ -62,8 +62,8 @@ namespace ControlSoftware.WPF.Devices
                                 IImageEncoder pcxImageEncoder = new PCXImageEncoder();
 
                                 const Int32 fileSizeLimit = 270000;
-                                const Int32 trimMax = 3000;
-                                FileSizeOptimiser optimiser = new FileSizeOptimiser(pcxImageEncoder, bitmap, fileSizeLimit, trimMax);
+                                const Int32 fileSizeThreshold = 3000;
+                                FileSizeOptimiser optimiser = new FileSizeOptimiser(pcxImageEncoder, bitmap, fileSizeLimit, fileSizeThreshold);
                                 result.Optimised = await optimiser.OptimiseAsync(StillConverter.MaxImageWidth, StillConverter.MaxImageHeight, ct);
                                 bitmap.Dispose();
                                 result.ImageData = pcxImageEncoder.Save();

@@ -18,13 +18,11 @@ namespace ControlSoftware.WPF.Imaging
             var hBitmap = bitmap.GetHbitmap();
             try
             {
-                var bitmapSource = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
+                return System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
                         hBitmap,
                         System.IntPtr.Zero,
                         Int32Rect.Empty,
                         BitmapSizeOptions.FromEmptyOptions());
-
-                return bitmapSource;
             }
             finally
             {

@@ -171,7 +171,7 @@ namespace ControlSoftware.WPF.Imaging.Encoders
             {
                 CleanYUVAPalette();
 
-                float colourScaling = 1.0f - attempt / 10f;
+                float colourScaling = 1.0f - attempt / (float)NumberOfAttempts;
                 for (int yi = 0; yi < egress.Height; yi++)
                 {
                     for (int xi = 0; xi < egress.Width; xi++)
@@ -356,8 +356,7 @@ namespace ControlSoftware.WPF.Imaging.Encoders
             Clamp(ref gc, 0, 255);
             Clamp(ref bc, 0, 255);
             Clamp(ref ac, 0, 255);
-            Color convertedRgbaPixel = Color.FromArgb(ac, rc, gc, bc);
-            return convertedRgbaPixel;
+            return Color.FromArgb(ac, rc, gc, bc);
         }
         
         private void ConvertToRestrictedYUVA(float colourScaling, ref  Color rgbPixel, out int y, out int u, out int v, out int a)
@@ -517,12 +516,12 @@ namespace ControlSoftware.WPF.Imaging.Encoders
         /// Keeps a loaded pixel's YUVA and palette index, as Optimise does, so that Save writes it
         /// again.
         /// </summary>
-        private void CachePixel(int yi, int xi, int yuv_index)
+        private void CachePixel(int yi, int xi, int yuvIndex)
         {
             int y, u, v, a;
-            DecodeYUVA(_yuvPaletteEncoded[yuv_index], out y, out u, out v, out a);
+            DecodeYUVA(_yuvPaletteEncoded[yuvIndex], out y, out u, out v, out a);
             StoreYUV(yi, xi, y, u, v, a);
-            _yuvPaletteLookup[y, u, v, a] = yuv_index;
+            _yuvPaletteLookup[y, u, v, a] = yuvIndex;
         }
 
         private static int ReadPacketCount(Byte[] data, int offset)
@@ -546,9 +545,9 @@ namespace ControlSoftware.WPF.Imaging.Encoders
             }
         }
 
-        private Color LookupColor(int yuv_index)
+        private Color LookupColor(int yuvIndex)
         {
-            int yuva = _yuvPaletteEncoded[yuv_index];
+            int yuva = _yuvPaletteEncoded[yuvIndex];
             int y, u, v, a;
             DecodeYUVA(yuva, out y, out u, out v, out a);
 
@@ -622,7 +621,7 @@ namespace ControlSoftware.WPF.Imaging.Encoders
             int x = 0;
             while (y < Header.Height)
             {
-                byte high = (byte)0;
+                byte high = 0;
                 for (int bitPosition = 0; bitPosition < 8; ++bitPosition)
                 {
                     int yy = _yuvImagePixels[x, y, 0];
@@ -630,7 +629,7 @@ namespace ControlSoftware.WPF.Imaging.Encoders
                     int vv = _yuvImagePixels[x, y, 2];
                     int aa = _yuvImagePixels[x, y, 3];
 
-                    int colour = (int)_yuvPaletteLookup[yy, uu, vv, aa];
+                    int colour = _yuvPaletteLookup[yy, uu, vv, aa];
                     byte low = (byte)colour;
                     byte msb = (byte)(colour >> 8);
                     byte bit = (byte)(msb << bitPosition);
@@ -693,8 +692,7 @@ namespace ControlSoftware.WPF.Imaging.Encoders
 
         private static int EncodeYUVA(int y, int u, int v, int a)
         {
-            int c = (y << 13) + (u << 8) + (v << 3) + a;
-            return c;
+            return (y << 13) + (u << 8) + (v << 3) + a;
         }
         #endregion
     }

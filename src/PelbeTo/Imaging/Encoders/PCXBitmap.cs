@@ -181,7 +181,7 @@ namespace PelbeTo.Imaging.Encoders
 
             // This counts decoded bytes for the whole image. For example, 640 bytes per line, 1
             // plane and 480 rows give 307200.
-            long totalNumberOfPixels = (long)_header.BytesPerLine * (long)_header.NPlanes * (1 + _header.Window.Ymax - _header.Window.Ymin);
+            long totalNumberOfPixels = (long)_header.BytesPerLine * _header.NPlanes * (1 + _header.Window.Ymax - _header.Window.Ymin);
 
             BitmapData b = null;
             try
@@ -368,7 +368,7 @@ namespace PelbeTo.Imaging.Encoders
         {
             // The marker 12 plus the 768 bytes that follow make the 769 trailing bytes ReadPalette
             // expects.
-            output.WriteByte((byte)12);
+            output.WriteByte(12);
 
             //the palette has a length of 768 (256 entries each with R,G,B properties)
             //and takes up the last 768 bytes of the output stream

@@ -58,8 +58,8 @@ namespace PelbeTo.Imaging.Optimisers
                     // The search stops early only when the size is strictly below the target by
                     // less than the threshold. With 270000 and 3000, that is sizes 267001 to
                     // 269999.
-                    bool withInRange = (sizeDifference > -_fileSizeThreshold && sizeDifference < 0);
-                    if (withInRange)
+                    bool withinRange = (sizeDifference > -_fileSizeThreshold && sizeDifference < 0);
+                    if (withinRange)
                     {
                         break;
                     }
@@ -130,8 +130,7 @@ namespace PelbeTo.Imaging.Optimisers
                 width = (int)(height / ratio);
             }
 
-            Bitmap result = ResizeImage(b, width);
-            return result;
+            return ResizeImage(b, width);
         }
 
         private static Bitmap ResizeImage(Bitmap imageToResize, int destinationWidth)

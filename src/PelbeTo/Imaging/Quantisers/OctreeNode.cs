@@ -39,8 +39,7 @@ namespace PelbeTo.Imaging.Quantisers
             {
                 // Only leaves and merged nodes hold a count. For a node whose children are leaves,
                 // this is the number of pixels it would absorb.
-                long pixelsSum = _pixelCount + Children.Where(node => node != null).Sum(node => node._pixelCount);
-                return pixelsSum;
+                return _pixelCount + Children.Where(node => node != null).Sum(node => node._pixelCount);
             }
         }
 
@@ -128,8 +127,7 @@ namespace PelbeTo.Imaging.Quantisers
                 _paletteIndex = paletteIndex++;
                 // Every leaf was created while adding a pixel, so the count is at least 1. The
                 // entry is the mean colour: sums 300, 30, 0 over 3 pixels give (100, 10, 0).
-                var col = Color.FromArgb((int)(_red / _pixelCount), (int)(_green / _pixelCount), (int)(_blue / _pixelCount));
-                palette.Add(col);
+                palette.Add(Color.FromArgb((int)(_red / _pixelCount), (int)(_green / _pixelCount), (int)(_blue / _pixelCount)));
             }
             else
             {
@@ -175,11 +173,9 @@ namespace PelbeTo.Imaging.Quantisers
         {
             // At level 0 (mask 0x80), R=0xC0, G=0x10 and B=0x90 give the bits 1, 0, 1, which is
             // index 5.
-            var result = (((pixel.R & Mask[level]) == Mask[level]) ? (1 << 2) : 0) |
+            return (((pixel.R & Mask[level]) == Mask[level]) ? (1 << 2) : 0) |
                         (((pixel.G & Mask[level]) == Mask[level]) ? (1 << 1) : 0) |
                         (((pixel.B & Mask[level]) == Mask[level]) ? (1 << 0) : 0);
-
-            return result;
         }
     }
 }

@@ -58,11 +58,11 @@ namespace PelbeTo.Imaging.Quantisers
         {
             // Reducing to _maxColours - 1 leaves keeps every octree entry below the reserved
             // index.
-            var pallet = _octree.Palletise(_maxColours - 1);
+            var palette = _octree.Palletise(_maxColours - 1);
 
-            for (int i = 0; i < pallet.Count; i++)
+            for (int i = 0; i < palette.Count; i++)
             {
-                original.Entries[i] = pallet[i];
+                original.Entries[i] = palette[i];
             }
             // Set last, so the reserved entry is opaque black whatever the original palette held
             // there.
