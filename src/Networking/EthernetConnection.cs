@@ -101,7 +101,7 @@ namespace ControlSoftware.WPF.Networking
         {
             var tcs = new TaskCompletionSource<int>();
 
-            var task = Task.Run(async () =>
+            Task.Run(async () =>
             {
                 try
                 {
@@ -110,12 +110,11 @@ namespace ControlSoftware.WPF.Networking
                     // reading until exactly count bytes have arrived.
                     while (bytesRead != count)
                     {
-                        var bytesBefore = bytesRead;
                         var newBytes = await _stream.ReadAsync(buffer, offset + bytesRead, count - bytesRead, ct);
                         // A zero-byte read means the peer closed the socket; without this check
                         // the loop would spin forever.
                         if (newBytes == 0) throw new InvalidOperationException("End of stream.");
-                        bytesRead = bytesBefore + newBytes;
+                        bytesRead += newBytes;
                     }      
                     tcs.TrySetResult(bytesRead);
                 }
@@ -135,7 +134,7 @@ namespace ControlSoftware.WPF.Networking
 
             // Request the task is run on a different thread, 
             // so as not to block the response being captured
-            var task = Task.Run(() =>
+            Task.Run(() =>
             {
                 try
                 {

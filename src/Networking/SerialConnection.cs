@@ -103,7 +103,7 @@ namespace ControlSoftware.WPF.Networking
 
         private void _serialPort_Disposed(object sender, EventArgs e)
         {
-            Debug.WriteLine(String.Format("****** Disposed  ******** SERIAL PORT"));
+            Debug.WriteLine("****** Disposed  ******** SERIAL PORT");
         }
 
         private void _serialPort_ErrorReceived(object sender, SerialErrorReceivedEventArgs e)
@@ -134,7 +134,7 @@ namespace ControlSoftware.WPF.Networking
         {
             var tcs = new TaskCompletionSource<int>();
 
-            var task = Task.Run(async () =>
+            Task.Run(async () =>
             {
                 try
                 {
@@ -143,10 +143,9 @@ namespace ControlSoftware.WPF.Networking
                     // bytes are in the buffer.
                     while (bytesRead != count)
                     {
-                        var bytesBefore = bytesRead;
                         var newBytes = await _serialPort.BaseStream.ReadAsync(buffer, offset + bytesRead, count - bytesRead, ct);
                         if (newBytes == 0) throw new InvalidOperationException("End of stream.");
-                        bytesRead = bytesBefore + newBytes;
+                        bytesRead += newBytes;
                     }
                     tcs.TrySetResult(bytesRead);
                 }
@@ -159,12 +158,12 @@ namespace ControlSoftware.WPF.Networking
             return tcs.Task;
         }
 
-        public override Task<string> ReadLineAsync(CancellationToken ct, char delimater = (char)13)
+        public override Task<string> ReadLineAsync(CancellationToken ct, char delimater = '\r')
         {
             var tcs = new TaskCompletionSource<string>();
             var text = new StringBuilder();
 
-            var task = Task.Run(() =>
+            Task.Run(() =>
             {
                 var oldReadTimeout = -1;
                 try

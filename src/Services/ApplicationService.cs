@@ -10,8 +10,7 @@ namespace ControlSoftware.WPF.Services
     {
         public Version GetApplicationVersion()
         {
-            var appVersion = Assembly.GetEntryAssembly().GetName().Version;
-            return appVersion;
+            return Assembly.GetEntryAssembly().GetName().Version;
         }
 
         public bool IsDebug

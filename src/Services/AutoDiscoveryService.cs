@@ -51,9 +51,9 @@ namespace ControlSoftware.WPF.Services
             List<Task> tasks = new List<Task>();
             // One broadcast per IPv4 interface address, so units on each attached subnet are
             // reached; IPv6 addresses are skipped.
-            foreach (var localIpp in ips.Where(i => i.AddressFamily == AddressFamily.InterNetwork))
+            foreach (var localIp in ips.Where(i => i.AddressFamily == AddressFamily.InterNetwork))
             {
-                tasks.Add(BroadcastTo(localIpp));
+                tasks.Add(BroadcastTo(localIp));
             }
             return Task.WhenAll(tasks);
         }
@@ -91,8 +91,7 @@ namespace ControlSoftware.WPF.Services
                 // Replies longer than 124 bytes are truncated; only the leading bytes are
                 // inspected.
                 byte[] messageReceived = new byte[124];
-                IPEndPoint tmpIpEndPoint = new IPEndPoint(IPAddress.Any, 0);
-                EndPoint receiveEndPoint = (EndPoint)tmpIpEndPoint;
+                EndPoint receiveEndPoint = new IPEndPoint(IPAddress.Any, 0);
 
                 try
                 {

@@ -181,8 +181,7 @@ namespace ControlSoftware.WPF.Services.Popups
             // The final entry has no trailing '|', because a dangling separator makes the filter
             // string invalid.
             if (includeAllFiles) fileDialogFiltersAndExtensions.AppendFormat("{0} ({1})|{1}", "All Files", "*.*");
-            var fullFilter = fileDialogFiltersAndExtensions.ToString();
-            return fullFilter;
+            return fileDialogFiltersAndExtensions.ToString();
         }
 
 

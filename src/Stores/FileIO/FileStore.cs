@@ -25,7 +25,7 @@ namespace ControlSoftware.WPF.Stores.FileIO
                     // the read is cut to that size.
                     byte[] data = new byte[fs.Length];
 
-                    int bytesRead = await fs.ReadAsync(data, 0, data.Length);
+                    await fs.ReadAsync(data, 0, data.Length);
                     return data;
                 }
             }
@@ -68,8 +68,7 @@ namespace ControlSoftware.WPF.Stores.FileIO
 
                 using (MD5 md5 = MD5.Create())
                 {
-                    byte[] retVal = md5.ComputeHash(stream);
-                    return retVal;
+                    return md5.ComputeHash(stream);
                 }
             });
         }
