@@ -63,19 +63,17 @@ namespace ControlSoftware.WPF.Views
 
             // A new delegate over the same method matches the one added in Loaded, so
             // RemoveHandler finds it.
-            Application.Current.MainWindow.RemoveHandler(UIElement.KeyUpEvent, new KeyEventHandler(Window_PreviewKeyUp));
-            Application.Current.MainWindow.RemoveHandler(UIElement.KeyDownEvent, new KeyEventHandler(Window_PreviewKeyDown));
+            Application.Current.MainWindow.RemoveHandler(UIElement.KeyUpEvent, new KeyEventHandler(Window_KeyUp));
+            Application.Current.MainWindow.RemoveHandler(UIElement.KeyDownEvent, new KeyEventHandler(Window_KeyDown));
         }
 
         private void FrontPanelView_Loaded(object sender, RoutedEventArgs e)
         {
             InputService.Instance.InputOccurred += Instance_InputOccurred;
 
-            // Handlers go on the main window so keys reach the panel wherever focus is. Although
-            // the methods are called Preview, they are attached to the bubbling KeyUp and KeyDown
-            // events.
-            Application.Current.MainWindow.AddHandler(UIElement.KeyUpEvent, new KeyEventHandler(Window_PreviewKeyUp));
-            Application.Current.MainWindow.AddHandler(UIElement.KeyDownEvent, new KeyEventHandler(Window_PreviewKeyDown));
+            // Handlers go on the main window so keys reach the panel wherever focus is.
+            Application.Current.MainWindow.AddHandler(UIElement.KeyUpEvent, new KeyEventHandler(Window_KeyUp));
+            Application.Current.MainWindow.AddHandler(UIElement.KeyDownEvent, new KeyEventHandler(Window_KeyDown));
 
             ViewModel.ClearButtonPresses += ViewModel_ClearButtonPresses;
         }
@@ -295,14 +293,14 @@ namespace ControlSoftware.WPF.Views
             TouchToKeyCode(e, KeyState.Released);
         }
 
-        private void Window_PreviewKeyDown(object sender, KeyEventArgs e)
+        private void Window_KeyDown(object sender, KeyEventArgs e)
         {
             var key = MapKeyToKeyCode(e);
             // Every key is forwarded, including unmapped ones, which are sent as KeyCodes.None.
             InputService.Instance.Input(key, KeyState.Pressed);
         }
 
-        private void Window_PreviewKeyUp(object sender, KeyEventArgs e)
+        private void Window_KeyUp(object sender, KeyEventArgs e)
         {
             var key = MapKeyToKeyCode(e);
             InputService.Instance.Input(key, KeyState.Released);
