@@ -650,35 +650,35 @@ namespace ControlSoftware.WPF.Imaging.Encoders
 
         private void WritePalette(Stream output)
         {
-            byte[] colourCount = new byte[3];
-            colourCount[0] = (byte)_yuvTotalColors;
-            colourCount[1] = (byte)(_yuvTotalColors >> 8);
-            output.Write(colourCount, 0, 2);
+            byte[] data = new byte[3];
+            data[0] = (byte)_yuvTotalColors;
+            data[1] = (byte)(_yuvTotalColors >> 8);
+            output.Write(data, 0, 2);
 
             for (int pi = 0; pi < _yuvTotalColors; pi++)
             {
-                colourCount[0] = (byte)_yuvPaletteEncoded[pi];
-                colourCount[1] = (byte)(_yuvPaletteEncoded[pi] >> 8);
-                colourCount[2] = (byte)(_yuvPaletteEncoded[pi] >> 16);
+                data[0] = (byte)_yuvPaletteEncoded[pi];
+                data[1] = (byte)(_yuvPaletteEncoded[pi] >> 8);
+                data[2] = (byte)(_yuvPaletteEncoded[pi] >> 16);
 
-                output.Write(colourCount, 0, 3);
+                output.Write(data, 0, 3);
             }
         }
 
         private void WriteRepeats(Stream output)
         {
-            byte[] colourCount = new byte[3];
-            colourCount[0] = (byte)_yuvTotalColors;
-            colourCount[1] = (byte)(_yuvTotalColors >> 8);
-            output.Write(colourCount, 0, 2);
+            byte[] data = new byte[3];
+            data[0] = (byte)_yuvTotalColors;
+            data[1] = (byte)(_yuvTotalColors >> 8);
+            output.Write(data, 0, 2);
 
-            colourCount[0] = 0;
-            colourCount[1] = 0;
-            colourCount[2] = 0;
+            data[0] = 0;
+            data[1] = 0;
+            data[2] = 0;
 
             for (int pi = 0; pi < _yuvTotalColors; pi++)
             {
-                output.Write(colourCount, 0, 3);
+                output.Write(data, 0, 3);
             }
         }
 
